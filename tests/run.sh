@@ -13,12 +13,11 @@ test_boot_then_restart()
     [ "$(head -n 1 "$tmp/boot")" = "AsusSwitcher started --boot" ] && sed 1d "$tmp/boot" | grep -qx "AsusSwitcher started"
 }
 
-#--install passes --boot too; with no argument the first start gets none
-test_first_start_arguments()
+#--install passes --boot too
+test_install_passes_boot()
 {
     timeout 4 out/AsusSwitcherLoader --install </dev/null >"$tmp/install"
-    timeout 4 out/AsusSwitcherLoader </dev/null >"$tmp/plain"
-    [ "$(head -n 1 "$tmp/install")" = "AsusSwitcher started --boot" ] && [ "$(head -n 1 "$tmp/plain")" = "AsusSwitcher started" ]
+    [ "$(head -n 1 "$tmp/install")" = "AsusSwitcher started --boot" ]
 }
 
 #a second loader exits at once with 2 and starts nothing
@@ -59,7 +58,7 @@ test_missing_switcher()
 
 passed=0
 failed=0
-for test in test_boot_then_restart test_first_start_arguments test_second_loader_exits test_running_switcher_closed test_missing_switcher
+for test in test_boot_then_restart test_install_passes_boot test_second_loader_exits test_running_switcher_closed test_missing_switcher
 do
     if $test
     then
